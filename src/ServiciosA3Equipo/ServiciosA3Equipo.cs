@@ -426,4 +426,29 @@ namespace ServiciosA3Equipo
             }
         }
     }
+
+    [GeneratedCode("System.Web.Services", "2.0.50727.3053")]
+    public delegate void GetTransferConfigurationCompletedEventHandler(object sender, GetTransferConfigurationCompletedEventArgs e);
+
+    [GeneratedCode("System.Web.Services", "2.0.50727.3053"), DebuggerStepThrough, DesignerCategory("code")]
+    public partial class GetTransferConfigurationCompletedEventArgs : AsyncCompletedEventArgs
+    {
+
+        private object[] results;
+
+        internal GetTransferConfigurationCompletedEventArgs(object[] results, Exception exception, bool cancelled, object userState) :
+                base(exception, cancelled, userState)
+        {
+            this.results = results;
+        }
+
+        public XmlNode Result
+        {
+            get
+            {
+                this.RaiseExceptionIfNecessary();
+                return ((XmlNode)(this.results[0]));
+            }
+        }
+    }
 }
