@@ -5,11 +5,13 @@ using Xunit;
 
 namespace ServiciosA3Equipo.Tests
 {
-    // Run under stubs/run, which starts the stand-ins and sets STUBS_WWW.
+    // Run under stubs/run, which starts the stand-ins and sets STUBS_WWW and STUBS_FTP.
     public class TransferenciaTests
     {
         private const string URLHttp = "http://localhost:8081/http";
+        private const string URLFtp = "http://localhost:8081/ftp";
         private static readonly string www = Environment.GetEnvironmentVariable("STUBS_WWW");
+        private static readonly string ftp = Environment.GetEnvironmentVariable("STUBS_FTP");
 
         private static string CrearFichero(string nombre)
         {
@@ -46,6 +48,37 @@ namespace ServiciosA3Equipo.Tests
             string local = Path.Combine(Path.GetTempPath(), ticket + ".bajado");
             new ServiciosA3Equipo().BajarFichero(URLHttp, ticket, local);
             Assert.Equal(File.ReadAllBytes(remoto), File.ReadAllBytes(local));
+        }
+
+        [Fact]
+        public void SubirFicheroPorFtps()
+        {
+            string ticket = Guid.NewGuid().ToString();
+            string local = CrearFichero(ticket + ".local");
+            new ServiciosA3Equipo().SubirFichero(URLFtp, ticket, local);
+            Assert.Equal(File.ReadAllBytes(local), File.ReadAllBytes(Path.Combine(ftp, ticket + ".zip")));
+        }
+
+        [Fact]
+        public void BajarFicheroPorFtps()
+        {
+            string ticket = Guid.NewGuid().ToString();
+            string remoto = CrearFichero(ticket + ".zip");
+            File.Copy(remoto, Path.Combine(ftp, ticket + ".zip"));
+            string local = Path.Combine(Path.GetTempPath(), ticket + ".bajado");
+            new ServiciosA3Equipo().BajarFichero(URLFtp, ticket, local);
+            Assert.Equal(File.ReadAllBytes(remoto), File.ReadAllBytes(local));
+        }
+
+        [Fact]
+        public void SubirFicheroPorFtpsConDominio()
+        {
+            string ticket = Guid.NewGuid().ToString();
+            string local = CrearFichero(ticket + ".local");
+            string configuracion = "<Configuration><Protocol>ftpes</Protocol><Server>ftpes://localhost:2121</Server><DomainServer>{0}</DomainServer></Configuration>";
+            new ServiciosA3Equipo().SubirFichero(Configurar(Guid.NewGuid().ToString(), string.Format(configuracion, "A3")), ticket, local);
+            Assert.Equal(File.ReadAllBytes(local), File.ReadAllBytes(Path.Combine(ftp, ticket + ".zip")));
+            Assert.Throws<Exception>(() => new ServiciosA3Equipo().SubirFichero(Configurar(Guid.NewGuid().ToString(), string.Format(configuracion, "OTRO")), ticket, local));
         }
 
         private static GetTransferConfigurationCompletedEventArgs PedirConfiguracion(string URL)
