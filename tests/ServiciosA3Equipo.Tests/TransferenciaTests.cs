@@ -29,56 +29,56 @@ namespace ServiciosA3Equipo.Tests
             return "http://localhost:8081/" + carpeta;
         }
 
+        private static void SubirYComparar(string URL, string carpetaRemota, string nombreLocal, string nombreRemoto)
+        {
+            string ticket = Guid.NewGuid().ToString();
+            string local = CrearFichero(ticket + nombreLocal);
+            new ServiciosA3Equipo().SubirFichero(URL, ticket, local);
+            Assert.Equal(File.ReadAllBytes(local), File.ReadAllBytes(Path.Combine(carpetaRemota, ticket + nombreRemoto)));
+        }
+
+        private static void BajarYComparar(string URL, string carpetaRemota)
+        {
+            string ticket = Guid.NewGuid().ToString();
+            string remoto = CrearFichero(ticket + ".zip");
+            Directory.CreateDirectory(carpetaRemota);
+            File.Copy(remoto, Path.Combine(carpetaRemota, ticket + ".zip"));
+            string local = Path.Combine(Path.GetTempPath(), ticket + ".bajado");
+            new ServiciosA3Equipo().BajarFichero(URL, ticket, local);
+            Assert.Equal(File.ReadAllBytes(remoto), File.ReadAllBytes(local));
+        }
+
         [Fact]
         public void SubirFicheroPorHttp()
         {
-            string ticket = Guid.NewGuid().ToString();
-            string local = CrearFichero(ticket + ".zip");
-            new ServiciosA3Equipo().SubirFichero(URLHttp, ticket, local);
-            Assert.Equal(File.ReadAllBytes(local), File.ReadAllBytes(Path.Combine(www, "http", "ficheros", ticket + ".zip")));
+            SubirYComparar(URLHttp, Path.Combine(www, "http", "ficheros"), ".local", ".local");
         }
 
         [Fact]
         public void BajarFicheroPorHttp()
         {
-            string ticket = Guid.NewGuid().ToString();
-            string remoto = CrearFichero(ticket + ".zip");
-            Directory.CreateDirectory(Path.Combine(www, "http", "ficheros"));
-            File.Copy(remoto, Path.Combine(www, "http", "ficheros", ticket + ".zip"));
-            string local = Path.Combine(Path.GetTempPath(), ticket + ".bajado");
-            new ServiciosA3Equipo().BajarFichero(URLHttp, ticket, local);
-            Assert.Equal(File.ReadAllBytes(remoto), File.ReadAllBytes(local));
+            BajarYComparar(URLHttp, Path.Combine(www, "http", "ficheros"));
         }
 
         [Fact]
         public void SubirFicheroPorFtps()
         {
-            string ticket = Guid.NewGuid().ToString();
-            string local = CrearFichero(ticket + ".local");
-            new ServiciosA3Equipo().SubirFichero(URLFtp, ticket, local);
-            Assert.Equal(File.ReadAllBytes(local), File.ReadAllBytes(Path.Combine(ftp, ticket + ".zip")));
+            SubirYComparar(URLFtp, ftp, ".local", ".zip");
         }
 
         [Fact]
         public void BajarFicheroPorFtps()
         {
-            string ticket = Guid.NewGuid().ToString();
-            string remoto = CrearFichero(ticket + ".zip");
-            File.Copy(remoto, Path.Combine(ftp, ticket + ".zip"));
-            string local = Path.Combine(Path.GetTempPath(), ticket + ".bajado");
-            new ServiciosA3Equipo().BajarFichero(URLFtp, ticket, local);
-            Assert.Equal(File.ReadAllBytes(remoto), File.ReadAllBytes(local));
+            BajarYComparar(URLFtp, ftp);
         }
 
         [Fact]
         public void SubirFicheroPorFtpsConDominio()
         {
-            string ticket = Guid.NewGuid().ToString();
-            string local = CrearFichero(ticket + ".local");
             string configuracion = "<Configuration><Protocol>ftpes</Protocol><Server>ftpes://localhost:2121</Server><DomainServer>{0}</DomainServer></Configuration>";
-            new ServiciosA3Equipo().SubirFichero(Configurar(Guid.NewGuid().ToString(), string.Format(configuracion, "A3")), ticket, local);
-            Assert.Equal(File.ReadAllBytes(local), File.ReadAllBytes(Path.Combine(ftp, ticket + ".zip")));
-            Assert.Throws<Exception>(() => new ServiciosA3Equipo().SubirFichero(Configurar(Guid.NewGuid().ToString(), string.Format(configuracion, "OTRO")), ticket, local));
+            SubirYComparar(Configurar(Guid.NewGuid().ToString(), string.Format(configuracion, "A3")), ftp, ".local", ".zip");
+            string URLOtroDominio = Configurar(Guid.NewGuid().ToString(), string.Format(configuracion, "OTRO"));
+            Assert.Throws<Exception>(() => new ServiciosA3Equipo().SubirFichero(URLOtroDominio, "ticket", CrearFichero(Guid.NewGuid().ToString())));
         }
 
         private static GetTransferConfigurationCompletedEventArgs PedirConfiguracion(string URL)
