@@ -12,11 +12,6 @@ CREDENTIALS = "Basic " + base64.b64encode(b"<http-user>:<http-password>").decode
 ROOT = sys.argv[1]
 
 
-def envelope(body):
-    return ('<?xml version="1.0" encoding="utf-8"?><soap:Envelope xmlns:soap="%s"><soap:Body>%s</soap:Body></soap:Envelope>'
-            % (SOAP, body)).encode("utf-8")
-
-
 class Handler(BaseHTTPRequestHandler):
     protocol_version = "HTTP/1.1"
 
@@ -49,13 +44,15 @@ class Handler(BaseHTTPRequestHandler):
             return self.fault("No existe la configuración " + configuration)
         root = minidom.parse(configuration).documentElement
         root.setAttribute("xmlns", "")
-        self.answer(200, envelope('<GetTransferConfigurationResponse xmlns="%s"><GetTransferConfigurationResult>%s'
-                                  '</GetTransferConfigurationResult></GetTransferConfigurationResponse>' % (NS, root.toxml())),
-                    [("Content-Type", "text/xml; charset=utf-8")])
+        self.soap(200, '<GetTransferConfigurationResponse xmlns="%s"><GetTransferConfigurationResult>%s'
+                       '</GetTransferConfigurationResult></GetTransferConfigurationResponse>' % (NS, root.toxml()))
 
     def fault(self, message):
-        self.answer(500, envelope("<soap:Fault><faultcode>soap:Server</faultcode><faultstring>%s</faultstring></soap:Fault>" % message),
-                    [("Content-Type", "text/xml; charset=utf-8")])
+        self.soap(500, "<soap:Fault><faultcode>soap:Server</faultcode><faultstring>%s</faultstring></soap:Fault>" % message)
+
+    def soap(self, status, body):
+        envelope = '<?xml version="1.0" encoding="utf-8"?><soap:Envelope xmlns:soap="%s"><soap:Body>%s</soap:Body></soap:Envelope>'
+        self.answer(status, (envelope % (SOAP, body)).encode("utf-8"), [("Content-Type", "text/xml; charset=utf-8")])
 
     def do_PUT(self):
         data = self.rfile.read(int(self.headers.get("Content-Length", 0)))
