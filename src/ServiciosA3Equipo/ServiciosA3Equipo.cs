@@ -274,12 +274,12 @@ namespace ServiciosA3Equipo
             NameValueCollection formValues = new NameValueCollection();
             formValues.Add("id", "TTR");
             formValues.Add("btn-submit-photo", "Upload");
-            HttpUploadFile(domain, server, localFile, "file", "multipart/form-data", formValues);
+            HttpUploadFile(domain, CreateUriHttp(server, ticketID).AbsoluteUri, localFile, "file", "multipart/form-data", formValues);
         }
 
         private static void HttpUploadFile(string domain, string url, string file, string paramName, string contentType, NameValueCollection nvc)
         {
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url + Path.GetFileName(file));
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
             request.Method = "PUT";
             request.Accept = "*/*";
             request.UserAgent = "A3FileTransfer";
@@ -288,17 +288,19 @@ namespace ServiciosA3Equipo
             string password = "<http-password>";
             string token = Convert.ToBase64String(Encoding.GetEncoding("ISO-8859-1").GetBytes(user + ":" + password));
             request.Headers.Add("Authorization", "Basic " + token);
-            Stream requestStream = request.GetRequestStream();
-            FileStream fileStream = new FileStream(file, FileMode.Open, FileAccess.Read);
-            byte[] buffer = new byte[4096];
-            int bytesRead = fileStream.Read(buffer, 0, buffer.Length);
-            while (bytesRead > 0)
+            using (Stream requestStream = request.GetRequestStream())
             {
-                requestStream.Write(buffer, 0, bytesRead);
-                bytesRead = fileStream.Read(buffer, 0, buffer.Length);
+                using (FileStream fileStream = new FileStream(file, FileMode.Open, FileAccess.Read))
+                {
+                    byte[] buffer = new byte[4096];
+                    int bytesRead = fileStream.Read(buffer, 0, buffer.Length);
+                    while (bytesRead > 0)
+                    {
+                        requestStream.Write(buffer, 0, bytesRead);
+                        bytesRead = fileStream.Read(buffer, 0, buffer.Length);
+                    }
+                }
             }
-            requestStream.Close();
-            fileStream.Close();
             WebResponse response = null;
             try
             {

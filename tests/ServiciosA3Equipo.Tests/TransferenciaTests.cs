@@ -51,7 +51,7 @@ namespace ServiciosA3Equipo.Tests
         [Fact]
         public void SubirFicheroPorHttp()
         {
-            SubirYComparar(URLHttp, Path.Combine(www, "http", "ficheros"), ".local", ".local");
+            SubirYComparar(URLHttp, Path.Combine(www, "http", "ficheros"), ".local", ".zip");
         }
 
         [Fact]
