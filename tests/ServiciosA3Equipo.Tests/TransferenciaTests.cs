@@ -29,12 +29,12 @@ namespace ServiciosA3Equipo.Tests
             return "http://localhost:8081/" + carpeta;
         }
 
-        private static void SubirYComparar(string URL, string carpetaRemota, string nombreLocal, string nombreRemoto)
+        private static void SubirYComparar(string URL, string carpetaRemota)
         {
             string ticket = Guid.NewGuid().ToString();
-            string local = CrearFichero(ticket + nombreLocal);
+            string local = CrearFichero(ticket + ".local");
             new ServiciosA3Equipo().SubirFichero(URL, ticket, local);
-            Assert.Equal(File.ReadAllBytes(local), File.ReadAllBytes(Path.Combine(carpetaRemota, ticket + nombreRemoto)));
+            Assert.Equal(File.ReadAllBytes(local), File.ReadAllBytes(Path.Combine(carpetaRemota, ticket + ".zip")));
         }
 
         private static void BajarYComparar(string URL, string carpetaRemota)
@@ -51,7 +51,7 @@ namespace ServiciosA3Equipo.Tests
         [Fact]
         public void SubirFicheroPorHttp()
         {
-            SubirYComparar(URLHttp, Path.Combine(www, "http", "ficheros"), ".local", ".zip");
+            SubirYComparar(URLHttp, Path.Combine(www, "http", "ficheros"));
         }
 
         [Fact]
@@ -63,7 +63,7 @@ namespace ServiciosA3Equipo.Tests
         [Fact]
         public void SubirFicheroPorFtps()
         {
-            SubirYComparar(URLFtp, ftp, ".local", ".zip");
+            SubirYComparar(URLFtp, ftp);
         }
 
         [Fact]
@@ -76,7 +76,7 @@ namespace ServiciosA3Equipo.Tests
         public void SubirFicheroPorFtpsConDominio()
         {
             string configuracion = "<Configuration><Protocol>ftpes</Protocol><Server>ftpes://localhost:2121</Server><DomainServer>{0}</DomainServer></Configuration>";
-            SubirYComparar(Configurar(Guid.NewGuid().ToString(), string.Format(configuracion, "A3")), ftp, ".local", ".zip");
+            SubirYComparar(Configurar(Guid.NewGuid().ToString(), string.Format(configuracion, "A3")), ftp);
             string URLOtroDominio = Configurar(Guid.NewGuid().ToString(), string.Format(configuracion, "OTRO"));
             Assert.Throws<Exception>(() => new ServiciosA3Equipo().SubirFichero(URLOtroDominio, "ticket", CrearFichero(Guid.NewGuid().ToString())));
         }
