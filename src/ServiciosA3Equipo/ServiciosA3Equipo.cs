@@ -244,11 +244,11 @@ namespace ServiciosA3Equipo
                 using (Stream requestStream = request.GetRequestStream())
                 {
                     byte[] buffer = new byte[262145];
-                    long bytesRead = fileStream.Read(buffer, 0, buffer.Length);
-                    while (bytesRead > 0L)
+                    int bytesRead = fileStream.Read(buffer, 0, buffer.Length);
+                    while (bytesRead > 0)
                     {
-                        requestStream.Write(buffer, 0, checked((int)bytesRead));
-                        bytesRead = fileStream.Read(buffer, 0, checked((int)bytesRead));
+                        requestStream.Write(buffer, 0, bytesRead);
+                        bytesRead = fileStream.Read(buffer, 0, bytesRead);
                     }
                 }
             }
