@@ -144,7 +144,7 @@ namespace ServiciosA3Equipo
                     }
                     else
                     {
-                        UploadByHTTP2(TicketID, LocalFile, (string)settings["Server"], (string)settings["DomainName"]);
+                        UploadByHTTP(TicketID, LocalFile, (string)settings["Server"], (string)settings["DomainName"]);
                     }
                 }
                 else
@@ -269,7 +269,7 @@ namespace ServiciosA3Equipo
             }
         }
 
-        private void UploadByHTTP2(string ticketID, string localFile, string server, string domain)
+        private void UploadByHTTP(string ticketID, string localFile, string server, string domain)
         {
             NameValueCollection formValues = new NameValueCollection();
             formValues.Add("id", "TTR");
